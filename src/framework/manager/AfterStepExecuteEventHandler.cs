@@ -1,0 +1,6 @@
+using JalvaTor.Framework.events;
+
+namespace JalvaTor.Framework.manager
+{
+    public delegate void AfterStepExecuteEventHandler(object sender, InternetSyncEventArgs.ContentEventArgs e);
+}
