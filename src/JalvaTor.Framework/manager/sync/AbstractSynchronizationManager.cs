@@ -745,7 +745,7 @@ namespace JalvaTor.Framework.manager
 				outputRoot += Path.DirectorySeparatorChar;
 
 			// разархивируем файл с расширением zip
-			using (var zip = ZipFile.Read(unzippedByte))
+			using (var zip = ZipFile.Read(new MemoryStream(unzippedByte)))
 			{
 				if(zip == null) 
 					throw new AppSyncException("error_sync_##_cantunzipupdatefile");

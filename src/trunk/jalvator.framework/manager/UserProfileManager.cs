@@ -9,6 +9,7 @@ using JalvaTor.Framework.util.enumeration;
 using JalvaTor.Framework.exception;
 using JalvaTor.Framework.settings;
 using System.Runtime.Serialization.Formatters.Binary;
+using Expression = JalvaTor.Framework.util.Expression;
 
 namespace JalvaTor.Framework.manager
 {

@@ -3,10 +3,8 @@ using System.Security;
 using NHibernate;
 using JalvaTor.Framework.model;
 using JalvaTor.Framework.manager;
-using JalvaTor.Framework.security.exception;
 using JalvaTor.Framework.exception;
 using JalvaTor.Framework.util;
-using JalvaTor.Framework.util.encryption;
 
 namespace JalvaTor.Framework.security
 {

@@ -8,7 +8,7 @@ using System.Globalization;
 
 namespace JalvaTor.Framework.util.xml
 {
-    public class PojoClasses
+    namespace PojoClasses
     {
         public class  ProtoCfgInfo
         {

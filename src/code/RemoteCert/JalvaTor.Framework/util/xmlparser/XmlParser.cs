@@ -12,7 +12,6 @@ using System.Xml.Schema;
 using System.Xml.Serialization;
 using Ionic.Zip;
 using JalvaTor.Framework.exception;
-using JalvaTor.Framework.factory;
 using JalvaTor.Framework.manager;
 using JalvaTor.Framework.model;
 
