@@ -1,0 +1,79 @@
+using System;
+using System.IO;
+using System.Text;
+using JalvaTor.Framework.manager;
+using JalvaTor.Framework.model;
+using JalvaTor.Framework.service;
+using JalvaTor.Framework.util;
+using JalvaTor.Framework.util.xml;
+using Xunit;
+
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+namespace JalvaTor.Framework.Tests
+{
+    /// <summary>
+    /// The application's part of the XML parser: it registers its AbstractXmlParser subclass.
+    /// </summary>
+    public class AppXmlParser : AbstractXmlParser
+    {
+        public static void Register()
+        {
+            Instance = new AppXmlParser();
+        }
+    }
+
+    /// <summary>
+    /// Starts the library as an application does, and puts the database in a known state.
+    /// </summary>
+    public static class Db
+    {
+        private static bool started;
+
+        public static void Reset()
+        {
+            if (!started)
+            {
+                NHibernateSessionManager.Instance.InitSessionFactory(null);
+                GlobalContextService.SetNHibernateSessionManager(NHibernateSessionManager.Instance);
+                AppXmlParser.Register();
+                started = true;
+            }
+            Sql("DELETE FROM user_profile; DELETE FROM arm_icod; DELETE FROM arm_sync_info; DELETE FROM arm_file_version; " +
+                "DELETE FROM arm; DELETE FROM belmevel; DELETE FROM xsd_schema;");
+            Sql(File.ReadAllText("Data/roles.sql"));
+            GlobalContextService.SetCurrentArm(null);
+            GlobalContextService.SetCurrentUser(null);
+        }
+
+        public static void Sql(string sql)
+        {
+            var manager = NHibernateSessionManager.Instance;
+            manager.BeginTransaction();
+            manager.GetSession().CreateSQLQuery(sql).ExecuteUpdate();
+            manager.CommitTransaction();
+            manager.CloseSession();
+        }
+
+        public static string IcodXml(int belmevelNr, int armNr, DateTime dateEnd, string url = "127.0.0.1:8443")
+        {
+            return "<icod><url>" + url + "</url><belmevelKey>key-" + belmevelNr + "-" + armNr + "</belmevelKey>" +
+                   "<NumLocale>" + armNr + "</NumLocale><dateEnd>" + dateEnd.ToString("dd.MM.yyyy") + "</dateEnd>" +
+                   "<belmevelName>Chamber " + belmevelNr + "</belmevelName><belmevelNumber>" + belmevelNr + "</belmevelNumber></icod>";
+        }
+
+        /// <summary>
+        /// A workstation as a successful registration leaves it: chamber, workstation and its stored icod.
+        /// </summary>
+        public static Arm RegisteredArm(int belmevelNr, int armNr, DateTime dateEnd, string url = "127.0.0.1:8443")
+        {
+            var belmevel = BelmevelManager.Instance.createModel(new Belmevel { Idx = belmevelNr, Title = "Chamber " + belmevelNr, BelmevelNr = belmevelNr.ToString() });
+            var arm = ArmManager.Instance.createModel(new Arm { Idx = armNr, Belmevel = belmevel, Version = "1.0", ArmFullVersion = "1.0.0" });
+            byte[] icod = AESDecryptor.Encrypt(Encoding.UTF8.GetBytes(IcodXml(belmevelNr, armNr, dateEnd, url)));
+            arm.ArmIcod = ArmIcodManager.Instance.createModel(new ArmIcod { Icod = icod, Arm = arm });
+            ArmManager.Instance.LoadArmSettings(arm);
+            GlobalContextService.SetCurrentArm(arm);
+            return arm;
+        }
+    }
+}
