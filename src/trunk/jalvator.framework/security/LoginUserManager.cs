@@ -109,6 +109,7 @@ namespace JalvaTor.Framework.security
             if (arm == null)
                 throw new AppException(AppExceptionConstants.ERR_CANT_FIND_ARM);
 
+            armManager.LoadArmSettings(arm);
             IArmIcodManager armIcodManager = new ArmIcodManager();
             return armIcodManager.CheckKeyExpiration(arm.ArmIcod);
         }
