@@ -4,7 +4,7 @@
 A small HTTPS server on 127.0.0.1 that does the data center's part of each sync step from its own
 data folder. It asks for the workstation's client certificate and answers 403 without one.
 
-    python3 server.py --port PORT --data DIR [--certs DIR]
+    python3 server.py --port PORT --data DIR [--certs DIR, default ~/.jalvator-cdb from setup-certs.sh]
 
 The data folder:
     messages.txt                      hello messages, one a line (optional)
@@ -153,11 +153,10 @@ class DataCenter(BaseHTTPRequestHandler):
 
 
 def main():
-    here = os.path.dirname(os.path.abspath(__file__))
     parser = argparse.ArgumentParser(description="Stand-in data center (ЦОД) for the sync steps")
     parser.add_argument("--port", type=int, required=True)
     parser.add_argument("--data", required=True)
-    parser.add_argument("--certs", default=os.path.join(here, "certs"))
+    parser.add_argument("--certs", default=os.path.join(os.path.expanduser("~"), ".jalvator-cdb"))
     args = parser.parse_args()
 
     DataCenter.data = os.path.abspath(args.data)
