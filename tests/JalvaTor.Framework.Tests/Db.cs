@@ -1,6 +1,8 @@
 using System;
 using System.IO;
+using System.Security.Cryptography;
 using System.Text;
+using Ionic.Zip;
 using JalvaTor.Framework.manager;
 using JalvaTor.Framework.model;
 using JalvaTor.Framework.service;
@@ -28,6 +30,17 @@ namespace JalvaTor.Framework.Tests
     /// </summary>
     public static class Db
     {
+        public const string ErrorMsgXsd = @"<xs:schema xmlns:xs=""http://www.w3.org/2001/XMLSchema"">
+  <xs:element name=""dataPacket""><xs:complexType><xs:sequence>
+    <xs:element name=""status"" type=""xs:unsignedInt""/><xs:element name=""status-text"" type=""xs:string""/>
+  </xs:sequence></xs:complexType></xs:element></xs:schema>";
+
+        public const string ErrorMsgSimXsd = @"<xs:schema xmlns:xs=""http://www.w3.org/2001/XMLSchema"">
+  <xs:element name=""response""><xs:complexType><xs:sequence>
+    <xs:element name=""error""><xs:complexType><xs:simpleContent><xs:extension base=""xs:string"">
+      <xs:attribute name=""code"" type=""xs:unsignedInt""/></xs:extension></xs:simpleContent></xs:complexType></xs:element>
+  </xs:sequence></xs:complexType></xs:element></xs:schema>";
+
         private static bool started;
 
         public static void Reset()
@@ -74,6 +87,46 @@ namespace JalvaTor.Framework.Tests
             ArmManager.Instance.LoadArmSettings(arm);
             GlobalContextService.SetCurrentArm(arm);
             return arm;
+        }
+
+        public static string TempFile(byte[] content)
+        {
+            string path = Path.GetTempFileName();
+            File.WriteAllBytes(path, content);
+            return path;
+        }
+
+        public static void StoreSchema(string fileName, string xsd)
+        {
+            XsdSchemaManager.Instance.createModel(new XsdSchema { FileName = fileName, Version = 1, FileContent = AESDecryptor.Encrypt(Encoding.UTF8.GetBytes(xsd)) });
+        }
+
+        /// <summary>
+        /// Encrypts as the data center does for a workstation: IV, then AES-CBC with the SHA-256 of the workstation's key.
+        /// </summary>
+        public static byte[] EncryptForArm(byte[] data, string armKey)
+        {
+            using (var aes = Aes.Create())
+            using (var sha = SHA256.Create())
+            {
+                aes.Key = sha.ComputeHash(Encoding.UTF8.GetBytes(armKey));
+                var output = new MemoryStream();
+                output.Write(aes.IV, 0, aes.IV.Length);
+                using (var crypto = new CryptoStream(output, aes.CreateEncryptor(), CryptoStreamMode.Write))
+                    crypto.Write(data, 0, data.Length);
+                return output.ToArray();
+            }
+        }
+
+        public static byte[] Zip(string entryName, string content)
+        {
+            var stream = new MemoryStream();
+            using (var zip = new ZipFile())
+            {
+                zip.AddEntry(entryName, Encoding.UTF8.GetBytes(content));
+                zip.Save(stream);
+            }
+            return stream.ToArray();
         }
     }
 }

@@ -22,13 +22,6 @@ namespace JalvaTor.Framework.Tests
             Db.Reset();
         }
 
-        private static string TempFile(byte[] content)
-        {
-            string path = Path.GetTempFileName();
-            File.WriteAllBytes(path, content);
-            return path;
-        }
-
         [Fact]
         public void LoadIcodFromDiskRefusesEveryIcod()
         {
@@ -36,11 +29,11 @@ namespace JalvaTor.Framework.Tests
             var missing = Assert.Throws<AppException>(() => starter.LoadIcodFromDisk("/nonexistent/i.cod"));
             Assert.Equal("error_loading_icod_fromdisk", missing.Message);
 
-            var madeUp = Assert.Throws<AppException>(() => starter.LoadIcodFromDisk(TempFile(new byte[] { 1, 2, 3, 4 })));
+            var madeUp = Assert.Throws<AppException>(() => starter.LoadIcodFromDisk(Db.TempFile(new byte[] { 1, 2, 3, 4 })));
             Assert.Equal(AppExceptionConstants.ERR_VALIDATE_ICOD, madeUp.Message);
 
             byte[] wellFormed = AESDecryptor.Encrypt(Encoding.UTF8.GetBytes(Db.IcodXml(1, 2, DateTime.Today.AddYears(1))));
-            var refused = Assert.Throws<AppException>(() => starter.LoadIcodFromDisk(TempFile(wellFormed)));
+            var refused = Assert.Throws<AppException>(() => starter.LoadIcodFromDisk(Db.TempFile(wellFormed)));
             Assert.Equal(AppExceptionConstants.ERR_VALIDATE_ICOD, refused.Message);
             Assert.Throws<AppException>(() => ArmIcodManager.Instance.ValidateNewIcod(wellFormed));
         }
@@ -56,7 +49,7 @@ namespace JalvaTor.Framework.Tests
             Assert.Equal("015", BelmevelManager.Instance.GetBelmevelByNr(15).BelmevelNr);
             Assert.Single(BelmevelManager.Instance.getList().RetList);
 
-            string file = TempFile(new byte[] { 9, 8, 7 });
+            string file = Db.TempFile(new byte[] { 9, 8, 7 });
             ArmIcod stored = starter.AddNewIcod(icod, file);
             Assert.Equal(new byte[] { 9, 8, 7 }, ArmManager.Instance.GetArmByBelmevelNrArmNr(15, 3).ArmIcod.Icod);
             File.WriteAllBytes(file, new byte[] { 6 });

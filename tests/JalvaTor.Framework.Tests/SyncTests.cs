@@ -218,7 +218,7 @@ namespace JalvaTor.Framework.Tests
         [Fact]
         public void VersionErrorDocumentFromTheServer()
         {
-            XmlParserTests.StoreSchema("errorMsg.xsd", XmlParserTests.ErrorMsgXsd);
+            Db.StoreSchema("errorMsg.xsd", Db.ErrorMsgXsd);
             var arm = Db.RegisteredArm(15, 4, DateTime.Today.AddYears(1), "127.0.0.1:" + center.Port);
             var sync = new AppSyncManager(arm);
             var error = Assert.Throws<AppSyncException>(() => sync.SyncAfterIcod(false));
@@ -262,10 +262,10 @@ namespace JalvaTor.Framework.Tests
             Assert.Equal("error_sync_##_offline_downloadfilepathnotfound",
                 Assert.Throws<AppSyncException>(() => sync.DoModifyArm("/nonexistent-folder/modify.pkg")).Message);
 
-            byte[] zip = XmlParserTests.Zip("../escaped.txt", "x");
+            byte[] zip = Db.Zip("../escaped.txt", "x");
             string folder = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), "package-" + Guid.NewGuid().ToString("N"))).FullName;
             string package = Path.Combine(folder, "modify-" + Guid.NewGuid().ToString("N") + ".pkg");
-            File.WriteAllBytes(package, XmlParserTests.EncryptForArm(zip, arm.ArmIcod.IcodInfo.armKey));
+            File.WriteAllBytes(package, Db.EncryptForArm(zip, arm.ArmIcod.IcodInfo.armKey));
             Assert.Equal("error_sync_##_cantunzipupdatefile", Assert.Throws<AppSyncException>(() => sync.DoModifyArm(package)).Message);
             Assert.False(File.Exists(Path.Combine(Path.GetTempPath(), "escaped.txt")));
         }

@@ -2,10 +2,8 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
-using System.Security.Cryptography;
 using System.Text;
 using System.Xml.Linq;
-using Ionic.Zip;
 using JalvaTor.Framework.exception;
 using JalvaTor.Framework.manager;
 using JalvaTor.Framework.model;
@@ -17,60 +15,9 @@ namespace JalvaTor.Framework.Tests
 {
     public class XmlParserTests
     {
-        public const string ErrorMsgXsd = @"<xs:schema xmlns:xs=""http://www.w3.org/2001/XMLSchema"">
-  <xs:element name=""dataPacket""><xs:complexType><xs:sequence>
-    <xs:element name=""status"" type=""xs:unsignedInt""/><xs:element name=""status-text"" type=""xs:string""/>
-  </xs:sequence></xs:complexType></xs:element></xs:schema>";
-
-        public const string ErrorMsgSimXsd = @"<xs:schema xmlns:xs=""http://www.w3.org/2001/XMLSchema"">
-  <xs:element name=""response""><xs:complexType><xs:sequence>
-    <xs:element name=""error""><xs:complexType><xs:simpleContent><xs:extension base=""xs:string"">
-      <xs:attribute name=""code"" type=""xs:unsignedInt""/></xs:extension></xs:simpleContent></xs:complexType></xs:element>
-  </xs:sequence></xs:complexType></xs:element></xs:schema>";
-
         public XmlParserTests()
         {
             Db.Reset();
-        }
-
-        public static void StoreSchema(string fileName, string xsd)
-        {
-            XsdSchemaManager.Instance.createModel(new XsdSchema { FileName = fileName, Version = 1, FileContent = AESDecryptor.Encrypt(Encoding.UTF8.GetBytes(xsd)) });
-        }
-
-        /// <summary>
-        /// Encrypts as the data center does for a workstation: IV, then AES-CBC with the SHA-256 of the workstation's key.
-        /// </summary>
-        public static byte[] EncryptForArm(byte[] data, string armKey)
-        {
-            using (var aes = Aes.Create())
-            using (var sha = SHA256.Create())
-            {
-                aes.Key = sha.ComputeHash(Encoding.UTF8.GetBytes(armKey));
-                var output = new MemoryStream();
-                output.Write(aes.IV, 0, aes.IV.Length);
-                using (var crypto = new CryptoStream(output, aes.CreateEncryptor(), CryptoStreamMode.Write))
-                    crypto.Write(data, 0, data.Length);
-                return output.ToArray();
-            }
-        }
-
-        public static byte[] Zip(string entryName, string content)
-        {
-            var stream = new MemoryStream();
-            using (var zip = new ZipFile())
-            {
-                zip.AddEntry(entryName, Encoding.UTF8.GetBytes(content));
-                zip.Save(stream);
-            }
-            return stream.ToArray();
-        }
-
-        private static string TempFile(byte[] content)
-        {
-            string path = Path.GetTempFileName();
-            File.WriteAllBytes(path, content);
-            return path;
         }
 
         [Fact]
@@ -81,7 +28,7 @@ namespace JalvaTor.Framework.Tests
             Assert.Equal("error_readingXml", Assert.Throws<AppParseException>(() => parser.LoadXml("<a>")).Message);
             Assert.Equal("error_readingXml", Assert.Throws<AppParseException>(() => parser.LoadXml(new MemoryStream(new byte[] { 60 }))).Message);
             Assert.Equal("error_readingXml", Assert.Throws<AppParseException>(() => parser.LoadXmlFile("/nonexistent.xml")).Message);
-            string file = TempFile(Encoding.UTF8.GetBytes("<b/>"));
+            string file = Db.TempFile(Encoding.UTF8.GetBytes("<b/>"));
             Assert.Equal("b", parser.LoadXml(parser.LoadXmlFile(file)).DocumentElement.Name);
         }
 
@@ -90,7 +37,7 @@ namespace JalvaTor.Framework.Tests
         {
             var parser = XmlParser.Instance;
             Assert.NotNull(parser.PreParse("<dataPacket><bad/></dataPacket>", "errorMsg.xsd"));
-            StoreSchema("errorMsg.xsd", ErrorMsgXsd);
+            Db.StoreSchema("errorMsg.xsd", Db.ErrorMsgXsd);
             Assert.NotNull(parser.PreParse("<dataPacket><status>1</status><status-text>x</status-text></dataPacket>", "errorMsg.xsd"));
             var invalid = Assert.Throws<AppParseException>(() => parser.PreParse("<dataPacket><bad/></dataPacket>", "errorMsg.xsd"));
             Assert.Equal("error_schema_validate_errorMsg.xsd", invalid.Message);
@@ -175,8 +122,8 @@ namespace JalvaTor.Framework.Tests
             string error = "<dataPacket><status>4</status><status-text>Unknown workstation</status-text></dataPacket>";
             Assert.Equal("error_loading_xsd_errorMsg.xsd", Assert.Throws<AppParseException>(() => parser.ParseError(error, "errorMsg.xsd")).Message);
             Assert.Equal("error_loading_xsd_errorMsgSim.xsd", Assert.Throws<AppParseException>(() => parser.ParseErrorSim(error, "errorMsgSim.xsd")).Message);
-            StoreSchema("errorMsg.xsd", ErrorMsgXsd);
-            StoreSchema("errorMsgSim.xsd", ErrorMsgSimXsd);
+            Db.StoreSchema("errorMsg.xsd", Db.ErrorMsgXsd);
+            Db.StoreSchema("errorMsgSim.xsd", Db.ErrorMsgSimXsd);
 
             var message = parser.ParseError(error, "errorMsg.xsd");
             Assert.Equal(4u, message.status);
@@ -193,12 +140,12 @@ namespace JalvaTor.Framework.Tests
         public void LoadsSyncXmlFromZipAndEncryptedZip()
         {
             var parser = XmlParser.Instance;
-            byte[] zip = Zip("sync.xml", "<sync>1</sync>");
-            Assert.Equal("1", parser.LoadXmlFromZipFile(TempFile(zip)).DocumentElement.InnerText);
-            Assert.Equal("error_unzip_file", Assert.Throws<AppParseException>(() => parser.LoadXmlFromZipFile(TempFile(Zip("other.xml", "<a/>")))).Message);
+            byte[] zip = Db.Zip("sync.xml", "<sync>1</sync>");
+            Assert.Equal("1", parser.LoadXmlFromZipFile(Db.TempFile(zip)).DocumentElement.InnerText);
+            Assert.Equal("error_unzip_file", Assert.Throws<AppParseException>(() => parser.LoadXmlFromZipFile(Db.TempFile(Db.Zip("other.xml", "<a/>")))).Message);
             Assert.Equal("error_reading_zipFile", Assert.Throws<AppParseException>(() => parser.LoadXmlFromZipFile("/nonexistent.zip")).Message);
 
-            string encrypted = TempFile(EncryptForArm(zip, "key-1-2"));
+            string encrypted = Db.TempFile(Db.EncryptForArm(zip, "key-1-2"));
             Assert.Equal("1", parser.LoadXmlFromDecrypteZipFile(encrypted, "key-1-2").DocumentElement.InnerText);
             Assert.Throws<AppParseException>(() => parser.LoadXmlFromDecrypteZipFile(encrypted, "other key"));
         }
@@ -235,7 +182,7 @@ namespace JalvaTor.Framework.Tests
         [Fact]
         public void PrepareStatReportAddsColumnPerRow()
         {
-            string template = TempFile(Encoding.UTF8.GetBytes(
+            string template = Db.TempFile(Encoding.UTF8.GetBytes(
                 "<Report><TableObject Name=\"tblStatTable\"><TableRow Name=\"Row0\"/><TableRow Name=\"Row1\"/></TableObject></Report>"));
             var stat = new CertificateStat { StatList = new List<object[]> { new object[] { "Poland", 5 }, new object[] { "Latvia", 2 } } };
             var report = XDocument.Load(XmlParser.Instance.PrepareStatReport(stat, template));
