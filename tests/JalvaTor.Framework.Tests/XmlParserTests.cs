@@ -161,6 +161,7 @@ namespace JalvaTor.Framework.Tests
             Assert.Equal("key-15-3", info.armKey);
             Assert.Equal(3, info.armNr);
             Assert.Equal(15, info.belmevelNr);
+            Assert.Equal("15", info.belmevelNrStr);
             Assert.Equal(new DateTime(2027, 1, 31), info.keyExpiration);
             Assert.Equal("Chamber 15", info.belmevelName);
             Assert.Equal("TTS", info.sertType);

@@ -89,6 +89,7 @@ namespace JalvaTor.Framework.util.xml
                 { throw new AppParseException("error_parse_icod_tppn"); }
 
             icodInfo.belmevelNr = tppnr;
+            icodInfo.belmevelNrStr = el.InnerText;
 
             el = (System.Xml.XmlElement)root.GetElementsByTagName("belmevelCity")[0];
             if (null != el && !string.IsNullOrEmpty(el.InnerText))
