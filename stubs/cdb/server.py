@@ -8,8 +8,9 @@ data folder. It asks for the workstation's client certificate and answers 403 wi
 
 The data folder:
     messages.txt                      hello messages, one a line (optional)
-    versions.json                     {"file name": "version"} of the files the version document lists;
-                                      "program" and "restorator" are the program's folder entries
+    versions.json                     {"file name": "version"} of the files the version document lists,
+                                      each with the url /files/<name>; "program" and "restorator" are
+                                      the program's folder entries, with the url /files/
     files/                            the files themselves (xsd schemas, .cod references, installers)
     changes.json                      certificate changes: [{"id": 1, "date": "dd.MM.yyyy HH:mm", ...}]
     arms/<tppn>_<plcn>/i.cod          the icod the data center holds for that workstation
@@ -109,10 +110,9 @@ class DataCenter(BaseHTTPRequestHandler):
                    server % (host, port, "/sync/"), server % (host, port, "/sim/project")))
 
     def versions(self):
-        host, port = self.server.server_address[:2]
         with open(self.path_of("versions.json"), encoding="utf-8") as f:
             versions = json.load(f)
-        root = "https://%s:%d/files/" % (host, port)
+        root = "/files/"
         items = "".join('<version name=%s version=%s url=%s/>' % (quoteattr(name), quoteattr(str(version)),
                         quoteattr(root if name in ("program", "restorator") else root + name))
                         for name, version in sorted(versions.items()))

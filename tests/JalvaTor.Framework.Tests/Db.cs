@@ -118,12 +118,16 @@ namespace JalvaTor.Framework.Tests
             }
         }
 
-        public static byte[] Zip(string entryName, string content)
+        /// <summary>
+        /// A zip of the given entries: name, content (text or bytes), name, content, ...
+        /// </summary>
+        public static byte[] Zip(params object[] entries)
         {
             var stream = new MemoryStream();
             using (var zip = new ZipFile())
             {
-                zip.AddEntry(entryName, Encoding.UTF8.GetBytes(content));
+                for (int i = 0; i < entries.Length; i += 2)
+                    zip.AddEntry((string)entries[i], entries[i + 1] as byte[] ?? Encoding.UTF8.GetBytes((string)entries[i + 1]));
                 zip.Save(stream);
             }
             return stream.ToArray();

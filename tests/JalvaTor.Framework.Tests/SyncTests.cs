@@ -104,17 +104,17 @@ namespace JalvaTor.Framework.Tests
             HelloStepHandler(url, x509);
             VersionStepHandler(url, x509);
             foreach (var xsd in GetListXsdForUpdate(versionResponse.GetXsdVersion()))
-                XsdFileStepHandler(new UrlConstructor(_currentArm.ArmIcod.IcodInfo, xsd.url.Substring(xsd.url.IndexOf("/files/"))), x509, xsd);
+                XsdFileStepHandler(new UrlConstructor(_currentArm.ArmIcod.IcodInfo, xsd.url), x509, xsd);
             url = new UrlConstructor(_currentArm.ArmIcod.IcodInfo);
             ChangesStepHandler(url, x509);
             SaveStepHandler(url, x509);
             foreach (var reference in versionResponse.GetReferencesVersion())
-                ReferenceFileStepHandler(new UrlConstructor(_currentArm.ArmIcod.IcodInfo, "/files/" + reference.name), x509, reference);
+                ReferenceFileStepHandler(new UrlConstructor(_currentArm.ArmIcod.IcodInfo, reference.url), x509, reference);
             var program = versionResponse.GetArmFileVersion();
             if (CheckVersion4Update(_currentArm.Version, program.version))
             {
-                string file = "TestArm_setup" + (IntPtr.Size == 8 ? "_x64" : "") + "_" + program.version.Replace('.', '_') + ".exe";
-                ProgramFileStepHandler(new UrlConstructor(_currentArm.ArmIcod.IcodInfo, "/files/" + file), x509, program);
+                string file = program.url.TrimEnd('/') + "/TestArm_setup" + (IntPtr.Size == 8 ? "_x64" : "") + "_" + program.version.Replace('.', '_') + ".exe";
+                ProgramFileStepHandler(new UrlConstructor(_currentArm.ArmIcod.IcodInfo, file), x509, program);
             }
             if (withRestore) RestoreStepHandler(url, x509);
         }
@@ -255,7 +255,7 @@ namespace JalvaTor.Framework.Tests
         }
 
         [Fact]
-        public void DoModifyArmRefusesMissingFolderAndEscapingZip()
+        public void DoModifyArmStopsAtTheLicenceCheck()
         {
             var arm = Workstation();
             var sync = new AppSyncManager(arm);
@@ -268,6 +268,11 @@ namespace JalvaTor.Framework.Tests
             File.WriteAllBytes(package, Db.EncryptForArm(zip, arm.ArmIcod.IcodInfo.armKey));
             Assert.Equal("error_sync_##_cantunzipupdatefile", Assert.Throws<AppSyncException>(() => sync.DoModifyArm(package)).Message);
             Assert.False(File.Exists(Path.Combine(Path.GetTempPath(), "escaped.txt")));
+
+            zip = Db.Zip("i.cod", AESDecryptor.Encrypt(Encoding.UTF8.GetBytes(Db.IcodXml(15, 3, DateTime.Today.AddYears(2), "127.0.0.1:" + center.Port))),
+                "version.xml", "<versionResponse><versions/><lastdate>2026-12-01</lastdate></versionResponse>", "changes.xml", "<changesResponse/>");
+            File.WriteAllBytes(package, Db.EncryptForArm(zip, arm.ArmIcod.IcodInfo.armKey));
+            Assert.Equal(AppExceptionConstants.ERR_VALIDATE_ICOD, Assert.Throws<AppException>(() => sync.DoModifyArm(package)).Message);
         }
     }
 }

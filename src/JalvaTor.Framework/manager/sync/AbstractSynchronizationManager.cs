@@ -770,7 +770,7 @@ namespace JalvaTor.Framework.manager
 		private byte[] GetIcodFile(string icodDirPath)
 		{
 			// читаем icod из файла
-			var inputStream = new FileStream(icodDirPath + "\\i.cod", FileMode.Open, FileAccess.Read);
+			var inputStream = new FileStream(Path.Combine(icodDirPath, "i.cod"), FileMode.Open, FileAccess.Read);
 			var bytes = new byte[inputStream.Length];
 			inputStream.Read(bytes, 0, bytes.Length);
 			inputStream.Close();
@@ -784,7 +784,7 @@ namespace JalvaTor.Framework.manager
 		private Version GetVersionFile(string versionDirPath)
 		{
 			// читаем версию из файла
-			var streamReader = new StreamReader(versionDirPath + "\\version.xml", Encoding.UTF8);
+			var streamReader = new StreamReader(Path.Combine(versionDirPath, "version.xml"), Encoding.UTF8);
 			string content = streamReader.ReadToEnd();
 			
 			//проверяем не пустая ли строка
@@ -817,7 +817,7 @@ namespace JalvaTor.Framework.manager
 		private CertificateChanges GetCertificateChanges(string changesDirPath)
 		{
 			// читаем изменения из файла
-			var streamReader = new StreamReader(changesDirPath + "\\changes.xml", Encoding.UTF8);
+			var streamReader = new StreamReader(Path.Combine(changesDirPath, "changes.xml"), Encoding.UTF8);
 			string content = streamReader.ReadToEnd();
 			
 			//проверяем не пустая ли строка
@@ -2334,7 +2334,7 @@ namespace JalvaTor.Framework.manager
 
 		private Stream GetReferenceFile(FileVersion fileVersion, string path)
 		{
-			var referenceFile = new FileInfo(path + "\\" + fileVersion.name);
+			var referenceFile = new FileInfo(Path.Combine(path, fileVersion.name));
 			if (!referenceFile.Exists)
 				return null;
 			
