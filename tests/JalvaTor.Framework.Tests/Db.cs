@@ -76,13 +76,21 @@ namespace JalvaTor.Framework.Tests
         }
 
         /// <summary>
+        /// The icod as the data center sends it: IcodXml encrypted with the storage key.
+        /// </summary>
+        public static byte[] Icod(int belmevelNr, int armNr, DateTime dateEnd, string url = "127.0.0.1:8443")
+        {
+            return AESDecryptor.Encrypt(Encoding.UTF8.GetBytes(IcodXml(belmevelNr, armNr, dateEnd, url)));
+        }
+
+        /// <summary>
         /// A workstation as a successful registration leaves it: chamber, workstation and its stored icod.
         /// </summary>
         public static Arm RegisteredArm(int belmevelNr, int armNr, DateTime dateEnd, string url = "127.0.0.1:8443")
         {
             var belmevel = BelmevelManager.Instance.createModel(new Belmevel { Idx = belmevelNr, Title = "Chamber " + belmevelNr, BelmevelNr = belmevelNr.ToString() });
             var arm = ArmManager.Instance.createModel(new Arm { Idx = armNr, Belmevel = belmevel, Version = "1.0", ArmFullVersion = "1.0.0" });
-            byte[] icod = AESDecryptor.Encrypt(Encoding.UTF8.GetBytes(IcodXml(belmevelNr, armNr, dateEnd, url)));
+            byte[] icod = Icod(belmevelNr, armNr, dateEnd, url);
             arm.ArmIcod = ArmIcodManager.Instance.createModel(new ArmIcod { Icod = icod, Arm = arm });
             ArmManager.Instance.LoadArmSettings(arm);
             GlobalContextService.SetCurrentArm(arm);

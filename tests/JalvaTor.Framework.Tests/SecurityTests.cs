@@ -1,12 +1,10 @@
 using System;
 using System.IO;
-using System.Text;
 using JalvaTor.Framework.exception;
 using JalvaTor.Framework.manager;
 using JalvaTor.Framework.model;
 using JalvaTor.Framework.security;
 using JalvaTor.Framework.service;
-using JalvaTor.Framework.util;
 using JalvaTor.Framework.util.xml.PojoClasses;
 using Xunit;
 
@@ -32,7 +30,7 @@ namespace JalvaTor.Framework.Tests
             var madeUp = Assert.Throws<AppException>(() => starter.LoadIcodFromDisk(Db.TempFile(new byte[] { 1, 2, 3, 4 })));
             Assert.Equal(AppExceptionConstants.ERR_VALIDATE_ICOD, madeUp.Message);
 
-            byte[] wellFormed = AESDecryptor.Encrypt(Encoding.UTF8.GetBytes(Db.IcodXml(1, 2, DateTime.Today.AddYears(1))));
+            byte[] wellFormed = Db.Icod(1, 2, DateTime.Today.AddYears(1));
             var refused = Assert.Throws<AppException>(() => starter.LoadIcodFromDisk(Db.TempFile(wellFormed)));
             Assert.Equal(AppExceptionConstants.ERR_VALIDATE_ICOD, refused.Message);
             Assert.Throws<AppException>(() => ArmIcodManager.Instance.ValidateNewIcod(wellFormed));

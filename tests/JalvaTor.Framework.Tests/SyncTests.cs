@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
-using System.Text;
 using JalvaTor.Framework.events;
 using JalvaTor.Framework.exception;
 using JalvaTor.Framework.manager;
@@ -128,7 +127,7 @@ namespace JalvaTor.Framework.Tests
         {
             this.center = center;
             Db.Reset();
-            center.Write("arms/15_3/i.cod", AESDecryptor.Encrypt(Encoding.UTF8.GetBytes(Db.IcodXml(15, 3, DateTime.Today.AddYears(1), "127.0.0.1:" + center.Port))));
+            center.Write("arms/15_3/i.cod", Db.Icod(15, 3, DateTime.Today.AddYears(1), "127.0.0.1:" + center.Port));
             center.Write("arms/15_3/project.xml", "<project name=\"p1\"/>");
             center.Write("arms/15_3/restore.zip", new byte[] { 80, 75, 5, 6 });
             center.Write("versions.json", "{\"certificate.xsd\": \"2\", \"empty.xsd\": \"1\", \"goods.cod\": \"5\", \"program\": \"1.4\", \"restorator\": \"1.3\"}");
@@ -269,7 +268,7 @@ namespace JalvaTor.Framework.Tests
             Assert.Equal("error_sync_##_cantunzipupdatefile", Assert.Throws<AppSyncException>(() => sync.DoModifyArm(package)).Message);
             Assert.False(File.Exists(Path.Combine(Path.GetTempPath(), "escaped.txt")));
 
-            zip = Db.Zip("i.cod", AESDecryptor.Encrypt(Encoding.UTF8.GetBytes(Db.IcodXml(15, 3, DateTime.Today.AddYears(2), "127.0.0.1:" + center.Port))),
+            zip = Db.Zip("i.cod", Db.Icod(15, 3, DateTime.Today.AddYears(2), "127.0.0.1:" + center.Port),
                 "version.xml", "<versionResponse><versions/><lastdate>2026-12-01</lastdate></versionResponse>", "changes.xml", "<changesResponse/>");
             File.WriteAllBytes(package, Db.EncryptForArm(zip, arm.ArmIcod.IcodInfo.armKey));
             Assert.Equal(AppExceptionConstants.ERR_VALIDATE_ICOD, Assert.Throws<AppException>(() => sync.DoModifyArm(package)).Message);
