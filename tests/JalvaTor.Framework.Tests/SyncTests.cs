@@ -2,6 +2,8 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Security.Cryptography.X509Certificates;
+using System.Text;
 using JalvaTor.Framework.events;
 using JalvaTor.Framework.exception;
 using JalvaTor.Framework.manager;
@@ -88,6 +90,11 @@ namespace JalvaTor.Framework.Tests
             return "TestArm";
         }
 
+        public X509Certificate2 Certificate(string name)
+        {
+            return GetSecurityCertificate(name);
+        }
+
         public bool CanUpdate(string current, string next)
         {
             return CheckVersion4Update(current, next);
@@ -121,6 +128,25 @@ namespace JalvaTor.Framework.Tests
 
     public class SyncTests : IClassFixture<DataCenter>
     {
+        /// <summary>
+        /// A certificate whose subject starts with its common name: "CN=jalvator-cn-first, O=JalvaTor".
+        /// </summary>
+        private const string CnFirstCertificate =
+            "-----BEGIN CERTIFICATE-----\n" +
+            "MIICPDCCAaWgAwIBAgIUSdRWU8aSZHVVFFp+7PxFcU2Nh40wDQYJKoZIhvcNAQEL\n" +
+            "BQAwLzERMA8GA1UECgwISmFsdmFUb3IxGjAYBgNVBAMMEWphbHZhdG9yLWNuLWZp\n" +
+            "cnN0MCAXDTI2MTIxMTEwNTIzMVoYDzIxMjYxMTE3MTA1MjMxWjAvMREwDwYDVQQK\n" +
+            "DAhKYWx2YVRvcjEaMBgGA1UEAwwRamFsdmF0b3ItY24tZmlyc3QwgZ8wDQYJKoZI\n" +
+            "hvcNAQEBBQADgY0AMIGJAoGBALTGdQ2DsWxxl0rBY+d3kEaA4gb9NyFyQZvrX6XI\n" +
+            "K6N//Jod1YUC8a1XbQ52BmNS4x+4C1JYXW493Xfu6CktGBhiO/p+vTwAAnjifiVN\n" +
+            "s9NTRXm1nw5YIo73Sjqb+XKFw3fjPo8n6hfwe/5jbYtenTsS/SwOQd9HsZ1i8eSl\n" +
+            "IkbfAgMBAAGjUzBRMB0GA1UdDgQWBBR1kJyWS/SZKeDFMOlJYwG6Fecs1jAfBgNV\n" +
+            "HSMEGDAWgBR1kJyWS/SZKeDFMOlJYwG6Fecs1jAPBgNVHRMBAf8EBTADAQH/MA0G\n" +
+            "CSqGSIb3DQEBCwUAA4GBAJ3KqWmGDTpoXFYHZ5XKBMWvaPczwbOon4uJp4xEoSAZ\n" +
+            "fy1EEVEoHUhRvC6CIF6eTzCanu8OeZUyJq1SH5pNIrMX2oIKIPfciGPcKmy/bbVR\n" +
+            "n/NCLCssUACidVGI1v3Y7z6OgIoIkcMEQ+kSKZ4kOvq4DMgchuUlK/uVo3RHFGhP\n" +
+            "-----END CERTIFICATE-----\n";
+
         private readonly DataCenter center;
 
         public SyncTests(DataCenter center)
@@ -165,10 +191,29 @@ namespace JalvaTor.Framework.Tests
             Assert.Equal("error_sync_##_securitycertificatenotfound",
                 Assert.Throws<AppSyncException>(() => noCertificate.GetSimProjectFromCdb(new Dictionary<string, string>())).Message);
 
+            var certificate = new X509Certificate2(Encoding.ASCII.GetBytes(CnFirstCertificate));
+            var store = new X509Store(StoreName.My, StoreLocation.CurrentUser);
+            store.Open(OpenFlags.ReadWrite);
+            store.Add(certificate);
+            try
+            {
+                Assert.Equal(certificate.Thumbprint, noCertificate.Certificate("jalvator-cn-first").Thumbprint);
+            }
+            finally
+            {
+                store.Remove(certificate);
+                store.Close();
+            }
+
             Db.Reset();
             var down = new AppSyncManager(Workstation(DataCenter.FreePort()));
             Assert.Equal("error_sync_##_connectionerror",
                 Assert.Throws<AppSyncConnectionException>(() => down.GetSimProjectFromCdb(new Dictionary<string, string>())).Message);
+
+            Db.Reset();
+            File.Delete(Path.Combine(center.Data, "arms", "15_3", "i.cod"));
+            Assert.Equal("error_sync_##_connectionerror",
+                Assert.Throws<AppSyncConnectionException>(() => new AppSyncManager(Workstation()).DoRestore("sync.zip")).Message);
         }
 
         [Fact]

@@ -596,7 +596,7 @@ namespace JalvaTor.Framework.manager
 			{
 				if (x.SubjectName.Name == null) continue;
 				var arrSubjectNames = x.SubjectName.Name.Split(',');
-				var arrCn = arrSubjectNames.Where(subjName => subjName.IndexOf("CN=") > 0);
+				var arrCn = arrSubjectNames.Where(subjName => subjName.IndexOf("CN=") >= 0);
 				if(arrCn.Count() == 0) continue;
 
 				var cnRow = arrCn.First();
@@ -2276,16 +2276,24 @@ namespace JalvaTor.Framework.manager
 			}
 
 			// перебор для серверов из файла только сервера настроенные на работу с hello
+			int number = 0;
+
 			foreach (ProtoCfgInfo cdbServerConfig in helloResponse.cdbCfg)
 			{
 				try
 				{
+					number++;
 					IcodStepHandler(cdbServerConfig, url, x509);
 					RestoreStepHandler(url, x509);
 					break;
 				}
-				catch (WebException)
+				catch (WebException wbex)
 				{
+					// если перебор серверов закончен, ошибка выбрасывается вовне
+					if (number == helloResponse.cdbCfg.Count)
+					{
+						throw new AppSyncConnectionException("error_sync_##_connectionerror", wbex);
+					}
 				}
 			}
 		}
@@ -2357,6 +2365,9 @@ namespace JalvaTor.Framework.manager
 				|| _currentArm.ArmFileVersion.Count == 0
 				|| _currentArm.ArmFileVersion.Count != fileVersion.Count)
 			{
+				if (_currentArm.ArmFileVersion == null)
+					_currentArm.ArmFileVersion = new List<ArmFileVersion>();
+
 				// создать записи справочников в arma_file_versions
 				foreach (var fileVer in fileVersion)
 				{
