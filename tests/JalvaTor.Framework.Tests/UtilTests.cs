@@ -83,6 +83,9 @@ namespace JalvaTor.Framework.Tests
             Assert.Equal("t.Date >= :DateFrom", Expression.produceCriterionForNative(new Expression(Condition.DATEFROM, "Date", true, true, null, DateTime.Now), "t"));
             Assert.Equal("(t.Title IS NOT NULL AND t.Title <> '')", Expression.produceCriterionForNative(new Expression(Condition.ISNOTNULLOREMPTY, "Title"), "t"));
             Assert.Null(Expression.produceCriterionForNative(new Expression(Condition.EQ, "Title"), "t"));
+            Assert.Null(Expression.produceCriterionForNative(new Expression(Condition.LT, "Title"), "t"));
+            Assert.Equal("t.Title IS NULL", Expression.produceCriterionForNative(new Expression(Condition.ISNULL, "Title"), "t"));
+            Assert.Equal("t.Title IS NOT NULL", Expression.produceCriterionForNative(new Expression(Condition.ISNOTNULL, "Title"), "t"));
         }
     }
 
@@ -164,8 +167,13 @@ namespace JalvaTor.Framework.Tests
             Assert.Equal("1", multi.GetStringValueByKey("a"));
             Assert.Equal("", multi.GetStringValueByKey("b"));
             Assert.Equal("a=1;b=;c=3", multi.GetStringValues(null));
-            Assert.Equal("a=1, b=, c=7", multi.SetStringValueByKey("c", "7"));
+            Assert.Equal("a=1; b=; c=3", multi.GetStringValues("; "));
+            Assert.Equal("a=1; b=; c=7", multi.SetStringValueByKey("c", "7"));
             Assert.Throws<ArgumentException>(() => multi.SetStringValueByKey(" ", "1"));
+
+            var empty = new MultiString("", null);
+            Assert.Equal("", empty.GetStringValues(null));
+            Assert.Equal("", empty.GetStringValueByKey("a"));
         }
 
         [Fact]

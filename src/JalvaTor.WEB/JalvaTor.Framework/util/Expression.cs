@@ -618,7 +618,8 @@ namespace JalvaTor.Framework.util
             }
             else if (cond == Condition.LT)
             {
-                return alias + "." + exp.FieldName + " < :" + exp.FieldName;
+                if (notIgnore)
+                    return alias + "." + exp.FieldName + " < :" + exp.FieldName;
             }
             else if (cond == Condition.EQMASK)
             {
@@ -833,11 +834,11 @@ namespace JalvaTor.Framework.util
             }
             else if (cond == Condition.ISNOTNULL)
             {
-                return alias + "." + exp.FieldName + " IS NOT NULL :" + exp.FieldName;
+                return alias + "." + exp.FieldName + " IS NOT NULL";
             }
             else if (cond == Condition.ISNULL)
             {
-                return alias + "." + exp.FieldName + " IS NULL :" + exp.FieldName;
+                return alias + "." + exp.FieldName + " IS NULL";
             }
             else if (cond == Condition.EQDATE)
             {

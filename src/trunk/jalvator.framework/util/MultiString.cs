@@ -13,10 +13,10 @@ namespace JalvaTor.Framework.util
         {
             strValues = sourceString;
             this.separator = (separator != null && separator.Trim() != "") ? separator.Trim() : this.separator;
+            values = new Dictionary<string, int?>();
             if (sourceString == null || sourceString.Trim() == "")
                 return;
 
-            values = new Dictionary<string, int?>();
             string[] keyValuePairs = sourceString.Split(this.separator.ToCharArray());
             foreach (String keyValuePair in keyValuePairs)
             {
@@ -46,7 +46,7 @@ namespace JalvaTor.Framework.util
             {
                 returnStr += separator + key + "=" + (values[key] == null ? "" : values[key].ToString());
             }
-            return returnStr.Substring(0, 1) == separator ? returnStr.Substring(1, returnStr.Length - 1) : returnStr;
+            return returnStr.StartsWith(separator) ? returnStr.Substring(separator.Length) : returnStr;
         }
 
 
@@ -115,7 +115,7 @@ namespace JalvaTor.Framework.util
             String returnStr = "";
             for (int i = 0; i < strArray.Length; i++)
             {
-                returnStr += (i == strArray.Length - 1) ? strArray[i] : strArray[i] + ", ";
+                returnStr += (i == strArray.Length - 1) ? strArray[i] : strArray[i] + this.separator + " ";
             }
             return returnStr;
         }
