@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Linq;
 using System.Text;
 using JalvaTor.Framework.action;
@@ -26,6 +27,37 @@ namespace JalvaTor.Framework.Tests
             {
                 expressions["FileName"] = new Expression(Condition.LIKEALL, "FileName");
             }
+        }
+
+        /// <summary>
+        /// The application's list of workstations filtered and sorted by their chamber's title.
+        /// </summary>
+        private class ArmByBelmevelListAction : ArmListAction
+        {
+            private class BelmevelSortField : SortField
+            {
+                public BelmevelSortField() : base("Title")
+                {
+                    joinModels = new List<string> { "Belmevel" };
+                }
+            }
+
+            public ArmByBelmevelListAction()
+            {
+                expressions["Belmevel"] = new Expression(Condition.LIKEALL, "Title", true, true, "Belmevel", "s");
+                sortFields.Add(new BelmevelSortField());
+            }
+        }
+
+        [Fact]
+        public void ArmListSortsByTheChamberItIsFilteredBy()
+        {
+            foreach (string title in new[] { "Minsk", "Gomel", "Brest" })
+            {
+                var belmevel = BelmevelManager.Instance.createModel(new Belmevel { Idx = title[0], Title = title });
+                ArmManager.Instance.createModel(new Arm { Idx = 1, Belmevel = belmevel, Version = "1.0" });
+            }
+            Assert.Equal(new[] { "Brest", "Minsk" }, new ArmByBelmevelListAction().getList().Select(a => a.Belmevel.Title));
         }
 
         [Fact]
@@ -91,7 +123,7 @@ namespace JalvaTor.Framework.Tests
         [Fact]
         public void BelmevelListPagesAndClears()
         {
-            foreach (string title in new[] { "Brest", "Gomel", "Minsk" })
+            foreach (string title in new[] { "brest", "Gomel", "Minsk" })
                 BelmevelManager.Instance.createModel(new Belmevel { Idx = title.Length, Title = title });
             var action = new BelmevelListAction();
             action.sortIgnoreCase("Title");
@@ -99,7 +131,7 @@ namespace JalvaTor.Framework.Tests
             action.setRowCount(2);
             Assert.Equal(new[] { "Minsk", "Gomel" }, action.getList().Select(b => b.Title));
             action.last();
-            Assert.Equal(new[] { "Gomel", "Brest" }, action.getList().Select(b => b.Title));
+            Assert.Equal(new[] { "Gomel", "brest" }, action.getList().Select(b => b.Title));
             Assert.Equal(2, action.getPageAmount());
 
             action.Clear();

@@ -400,6 +400,11 @@ namespace JalvaTor.Framework.manager
                                 criteria2 = null;
                             }
 
+                            if (criteria2 != null && GetRootCriteria(criteria2) != GetRootCriteria(criteria))
+                            {
+                                criteria2 = criteria.GetCriteriaByPath(((CriteriaImpl.Subcriteria)criteria2).Path);
+                            }
+
                             if (criteria2 == null)
                             {
                                 criteria2 = criteria.CreateCriteria(pathKey, NHibernate.SqlCommand.JoinType.LeftOuterJoin);

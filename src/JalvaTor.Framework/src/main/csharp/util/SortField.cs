@@ -99,6 +99,10 @@ namespace JalvaTor.Framework.util
                     {
                         hibernateOrder = NHibernate.Criterion.Order.Desc(FieldName);
                     }
+                    if (ignoreCase)
+                    {
+                        hibernateOrder.IgnoreCase();
+                    }
                 }
                 return hibernateOrder;
             }
