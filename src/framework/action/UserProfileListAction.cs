@@ -13,8 +13,8 @@ namespace JalvaTor.Framework.action
         public override UserProfile getNewModel()
         {
             UserProfile up = new UserProfile();
-            IUserRoleManager userRrm = new UserRoleManager();
-            UserRole userRole = userRrm.findModelById(2);
+            IUserRoleManager userRoleMgr = new UserRoleManager();
+            UserRole userRole = userRoleMgr.findModelById(2);
             up.Role = userRole;
             return up;
         }

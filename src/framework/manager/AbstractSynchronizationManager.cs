@@ -189,8 +189,8 @@ namespace JalvaTor.Framework.manager
 			try
 			{
 				// прочитать входящий поток в строку
-				var ftpStreamReader = new StreamReader(e.Content, Encoding.UTF8);
-				content = ftpStreamReader.ReadToEnd();
+				var streamReader = new StreamReader(e.Content, Encoding.UTF8);
+				content = streamReader.ReadToEnd();
 
 				if (String.IsNullOrEmpty(content))
 					// пустой ответ сервера на запрос version
@@ -255,8 +255,8 @@ namespace JalvaTor.Framework.manager
 			try
 			{
 				// прочитать входящий поток в строку
-				var ftpStreamReader = new StreamReader(e.Content, Encoding.UTF8);
-				content = ftpStreamReader.ReadToEnd();
+				var streamReader = new StreamReader(e.Content, Encoding.UTF8);
+				content = streamReader.ReadToEnd();
 
 				if (String.IsNullOrEmpty(content))
 					// пустой ответ сервера на запрос changes
@@ -302,8 +302,8 @@ namespace JalvaTor.Framework.manager
 			try
 			{
 				// прочитать входящий поток в строку
-				var ftpStreamReader = new StreamReader(e.Content, Encoding.UTF8);
-				content = ftpStreamReader.ReadToEnd();
+				var streamReader = new StreamReader(e.Content, Encoding.UTF8);
+				content = streamReader.ReadToEnd();
 
 			}
 			catch (AppException)
@@ -584,8 +584,8 @@ namespace JalvaTor.Framework.manager
 			var store = new X509Store(StoreName.My, StoreLocation.CurrentUser);
 			store.Open(OpenFlags.OpenExistingOnly);
 
-			X509Certificate2Collection c1 = store.Certificates;
-			X509Certificate2Collection certsByValidDate = c1.Find(X509FindType.FindByTimeValid, DateTime.Now, false);
+			X509Certificate2Collection certificates = store.Certificates;
+			X509Certificate2Collection certsByValidDate = certificates.Find(X509FindType.FindByTimeValid, DateTime.Now, false);
 
 			if (certsByValidDate.Count == 0)
 				// сертификат не найден ни одного сертификата
@@ -1376,25 +1376,25 @@ namespace JalvaTor.Framework.manager
 				OnBeforeChangesStepRequest(changesUrl);
 
 				// отправляем на сервер рекваест
-				var icod = (HttpWebRequest)WebRequest.Create(changesUrl);
-				icod.Method = "GET";
-				icod.Timeout = timeOut;
+				var changes = (HttpWebRequest)WebRequest.Create(changesUrl);
+				changes.Method = "GET";
+				changes.Timeout = timeOut;
 
 				// если соединение по https то добавляем сертификат к рекваесту
 				if (urlConstructor.Cdbproto.Equals("https"))
-					icod.ClientCertificates.Add(x509);
+					changes.ClientCertificates.Add(x509);
 
 				// получение ответа
-				var icodResponse = (HttpWebResponse)icod.GetResponse();
-				if (icodResponse == null)
+				var changesResponse = (HttpWebResponse)changes.GetResponse();
+				if (changesResponse == null)
 					// нет ответа сервера на запрос changes
 					throw new AppSyncException("error_sync_##_changesnoresponse");
 
-				if (icodResponse.StatusCode != HttpStatusCode.OK)
+				if (changesResponse.StatusCode != HttpStatusCode.OK)
 					// плохой ответ сервера на запрос changes
 					throw new AppSyncException("error_sync_##_changesbadresponse");
 
-				OnAfterChangesStepRequest(icodResponse.GetResponseStream());
+				OnAfterChangesStepRequest(changesResponse.GetResponseStream());
 			}
 
 			#region events

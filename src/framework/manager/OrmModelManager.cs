@@ -219,9 +219,9 @@ namespace JalvaTor.Framework.manager
         public virtual MODEL findModelById(Object id)
         {
             Object obj = Convert.ChangeType(id, typeof(MODEL).GetProperty("Id").PropertyType);
-            MODEL tmpmodel = SessionManager.GetSession().Get<MODEL>(obj);
+            MODEL model = SessionManager.GetSession().Get<MODEL>(obj);
             SessionManager.CloseSession();
-            return tmpmodel;
+            return model;
         }
 
         protected ICriteria createCriteria()
@@ -239,20 +239,20 @@ namespace JalvaTor.Framework.manager
         {
             if (scroller != null)
             {
-                int startPonint = scroller.StartPos;
+                int startPoint = scroller.StartPos;
                 int rowCount = scroller.RowCount;
                 int allRowCount = scroller.AllRowCount;
 
                 if (rowCount <= 0)
                     rowCount = allRowCount;
-                if (startPonint > allRowCount - rowCount)
-                    startPonint = allRowCount - rowCount;
-                if (startPonint < 0)
-                    startPonint = 0;
+                if (startPoint > allRowCount - rowCount)
+                    startPoint = allRowCount - rowCount;
+                if (startPoint < 0)
+                    startPoint = 0;
 
-                scroller.StartPos = startPonint;
+                scroller.StartPos = startPoint;
 
-                criteria.SetFirstResult(startPonint);
+                criteria.SetFirstResult(startPoint);
                 criteria.SetMaxResults(rowCount);
             }
         }

@@ -70,19 +70,19 @@ namespace JalvaTor.Framework.security
             UserProfile u = null;
             
             if (string.IsNullOrEmpty(login.Trim())) { throw new AppLoginException("error_login_isempty"); }
-            ILoginUserManager loginMagr = new LoginUserManager();
+            ILoginUserManager loginMgr = new LoginUserManager();
             IUserProfileManager userMgr = new UserProfileManager();
             if (isAddNewUser)
             {
                 try
                 {
                     //Проверка на существование юзера
-                    bool userExists = loginMagr.isUserExists(login, arm);
+                    bool userExists = loginMgr.isUserExists(login, arm);
 
                     if (userExists) { throw new AppLoginException("error_user_already_exists"); }
 
                     u = new UserProfile(login, password, arm);
-                    loginMagr.AssignAdminRole(u);
+                    loginMgr.AssignAdminRole(u);
                     u = userMgr.createModel(u);
                 }
                 catch (AppException e)
@@ -94,7 +94,7 @@ namespace JalvaTor.Framework.security
             {
                 try
                 {
-                    u = loginMagr.GetUser(login, password == null ? "" : password, arm);
+                    u = loginMgr.GetUser(login, password == null ? "" : password, arm);
                 }
                 catch (AppException e)
                 {

@@ -24,14 +24,14 @@ namespace JalvaTor.Framework.util.xml
         public static void Serialize(IDictionary<string, object> dictionary, Stream stream)
         {            
             DictionarySerializer ds= new DictionarySerializer(dictionary);
-            XmlSerializer Serializer = new XmlSerializer(typeof(DictionarySerializer));
-            Serializer.Serialize(stream, ds);
+            XmlSerializer serializer = new XmlSerializer(typeof(DictionarySerializer));
+            serializer.Serialize(stream, ds);
         }
  
         public static IDictionary<string, object> Deserialize(Stream stream)
         {
-            XmlSerializer Serializer = new XmlSerializer(typeof(DictionarySerializer));
-            DictionarySerializer ds = (DictionarySerializer)Serializer.Deserialize(stream);
+            XmlSerializer serializer = new XmlSerializer(typeof(DictionarySerializer));
+            DictionarySerializer ds = (DictionarySerializer)serializer.Deserialize(stream);
             return ds.dictionary;
         }
  

@@ -38,17 +38,17 @@ namespace JalvaTor.Framework.util.xml
 
         public Stream LoadXmlFile(String uri)
         {
-            StreamReader FileStream;
+            StreamReader streamReader;
             try
             {
-                FileStream = new StreamReader(uri);
+                streamReader = new StreamReader(uri);
                 
             }
             catch (Exception ex)
             {
                 throw new AppParseException("error_readingXml", ex);
             }
-            return FileStream.BaseStream;
+            return streamReader.BaseStream;
         }
 
         public XmlDocument LoadXml(Stream stream)
@@ -180,10 +180,10 @@ namespace JalvaTor.Framework.util.xml
 
             IXsdSchemaManager xsdSchemaManager = new XsdSchemaManager();
 
-            XsdSchema schema1 = xsdSchemaManager.GetXsdSchemaByFileName(schema);
-            if (schema1 != null)
+            XsdSchema xsdSchema = xsdSchemaManager.GetXsdSchemaByFileName(schema);
+            if (xsdSchema != null)
             {
-                String decryptedContent = schema1.DecryptedContent;
+                String decryptedContent = xsdSchema.DecryptedContent;
                 XmlDocument xsdDoc = LoadXml(decryptedContent);
                 XmlSchemaValidator schemaValidator = new XmlSchemaValidator();
                 bool isValid = schemaValidator.ValidXmlDoc(xmlDoc, "", decryptedContent);
@@ -418,9 +418,9 @@ namespace JalvaTor.Framework.util.xml
                 foreach (XmlElement errorTag in errorTags)
                 {
                     if (errorTag == null) continue;
-                    XmlSerializer ser2 = new XmlSerializer(typeof(PojoClasses.ErrorMap));
-                    XmlReader xmlReader2 = XmlReader.Create(new StringReader(errorTag.OuterXml));
-                    PojoClasses.ErrorMap errorMap = (PojoClasses.ErrorMap)ser2.Deserialize(xmlReader2);
+                    XmlSerializer errorSerializer = new XmlSerializer(typeof(PojoClasses.ErrorMap));
+                    XmlReader errorReader = XmlReader.Create(new StringReader(errorTag.OuterXml));
+                    PojoClasses.ErrorMap errorMap = (PojoClasses.ErrorMap)errorSerializer.Deserialize(errorReader);
                     if (errorMap == null) continue;
                     errorMap.errorMsg = errorTag.InnerText;
                     cError.errorMaps.Add(errorMap);
@@ -449,10 +449,9 @@ namespace JalvaTor.Framework.util.xml
             {
                 try
                 {
-                    XmlSerializer ser3 = new XmlSerializer(typeof(PojoClasses.CertificateChanges));
-                    XmlElement cleanElement = (XmlElement)cleanTag;
-                    XmlReader cleanReader = XmlReader.Create(new StringReader(cleanElement.OuterXml));
-                    certificateChanges = (PojoClasses.CertificateChanges)ser3.Deserialize(cleanReader);
+                    XmlSerializer cleanSerializer = new XmlSerializer(typeof(PojoClasses.CertificateChanges));
+                    XmlReader cleanReader = XmlReader.Create(new StringReader(cleanTag.OuterXml));
+                    certificateChanges = (PojoClasses.CertificateChanges)cleanSerializer.Deserialize(cleanReader);
                 }
                 catch (Exception ex)
                 {
@@ -461,14 +460,13 @@ namespace JalvaTor.Framework.util.xml
 
                 try
                 {
-                    XmlSerializer ser4 = new XmlSerializer(typeof(PojoClasses.CertificateChange));
+                    XmlSerializer changeSerializer = new XmlSerializer(typeof(PojoClasses.CertificateChange));
                     XmlNodeList certificateChangeNodes = root.SelectNodes("descendant::certificate-change");
                     certificateChanges.certificateList = new List<PojoClasses.CertificateChange>();
                     foreach (XmlElement certificateChangeNode in certificateChangeNodes)
                     {
-                        XmlElement changeElement = (XmlElement)certificateChangeNode;
-                        XmlReader changeReader = XmlReader.Create(new StringReader(changeElement.OuterXml));
-                        PojoClasses.CertificateChange change = (PojoClasses.CertificateChange)ser4.Deserialize(changeReader);
+                        XmlReader changeReader = XmlReader.Create(new StringReader(certificateChangeNode.OuterXml));
+                        PojoClasses.CertificateChange change = (PojoClasses.CertificateChange)changeSerializer.Deserialize(changeReader);
                         if (change != null) certificateChanges.certificateList.Add(change);
                     }
 
@@ -491,9 +489,9 @@ namespace JalvaTor.Framework.util.xml
 
             IXsdSchemaManager xsdSchemaManager = new XsdSchemaManager();
 
-            XsdSchema schema1 = xsdSchemaManager.GetXsdSchemaByFileName(schema);
-            if (schema1 == null) throw new AppParseException("error_loading_xsd_" + schema);
-            String decryptedContent = schema1.DecryptedContent;
+            XsdSchema xsdSchema = xsdSchemaManager.GetXsdSchemaByFileName(schema);
+            if (xsdSchema == null) throw new AppParseException("error_loading_xsd_" + schema);
+            String decryptedContent = xsdSchema.DecryptedContent;
             XmlDocument xsdDoc = LoadXml(decryptedContent);
             if (xsdDoc == null) throw new AppParseException("error_readingXml_" + schema);
 
@@ -522,9 +520,9 @@ namespace JalvaTor.Framework.util.xml
 
             IXsdSchemaManager xsdSchemaManager = new XsdSchemaManager();
 
-            XsdSchema schema1 = xsdSchemaManager.GetXsdSchemaByFileName(schema);
-            if (schema1 == null) throw new AppParseException("error_loading_xsd_" + schema);
-            String decryptedContent = schema1.DecryptedContent;
+            XsdSchema xsdSchema = xsdSchemaManager.GetXsdSchemaByFileName(schema);
+            if (xsdSchema == null) throw new AppParseException("error_loading_xsd_" + schema);
+            String decryptedContent = xsdSchema.DecryptedContent;
             XmlDocument xsdDoc = LoadXml(decryptedContent);
             if (xsdDoc == null) throw new AppParseException("error_readingXml_" + schema);
 
@@ -556,27 +554,27 @@ namespace JalvaTor.Framework.util.xml
         public Stream PrepareStatReport(CertificateStat certificateStat, string reportFile)
         {
             var xdoc = XDocument.Load(reportFile);
-            var statTableQueryTable = xdoc.Root.Descendants((XName)"TableObject").Where(t => t.Attribute((XName)"Name").Value == "tblStatTable");
+            var statTableQueryTable = xdoc.Root.Descendants("TableObject").Where(t => t.Attribute("Name").Value == "tblStatTable");
             var statTable = statTableQueryTable.First();
             if (statTable == null) return null;
             for (int i = 0; i < certificateStat.StatList.Count; i++)
             {
-                var column = new XElement((XName)"TableColumn", new XAttribute((XName)"Name", "Column" + (i + 1)), new XAttribute((XName)"Width", "115"));
+                var column = new XElement("TableColumn", new XAttribute("Name", "Column" + (i + 1)), new XAttribute("Width", "115"));
                 statTable.Add(column);
 
 
-                var row0 = statTable.Descendants((XName)"TableRow").Where(e => e.Attribute((XName)"Name").Value == "Row0");
+                var row0 = statTable.Descendants("TableRow").Where(e => e.Attribute("Name").Value == "Row0");
                 var row0draw = row0.First();
                 if (row0draw == null) return null;
                 var stat = (object[]) certificateStat.StatList[i];
-                var stat0 = new XElement((XName)"TableCell", new XAttribute((XName)"Name", "Cell0" + (i + 1)), new XAttribute((XName)"Border.Lines", "All"), new XAttribute((XName)"Text", stat[0].ToString()), new XAttribute((XName)"HorzAlign", "Center"), new XAttribute((XName)"VertAlign", "Center"));
+                var stat0 = new XElement("TableCell", new XAttribute("Name", "Cell0" + (i + 1)), new XAttribute("Border.Lines", "All"), new XAttribute("Text", stat[0].ToString()), new XAttribute("HorzAlign", "Center"), new XAttribute("VertAlign", "Center"));
                 row0draw.Add(stat0);
 
 
-                var row1 = statTable.Descendants((XName)"TableRow").Where(e => e.Attribute((XName)"Name").Value == "Row1");
+                var row1 = statTable.Descendants("TableRow").Where(e => e.Attribute("Name").Value == "Row1");
                 var row1Draw = row1.First();
                 if (row1Draw == null) return null;
-                var stat1 = new XElement((XName)"TableCell", new XAttribute((XName)"Name", "Cell" + (i + 1) + "0"), new XAttribute((XName)"Border.Lines", "All"), new XAttribute((XName)"Text", stat[1].ToString()), new XAttribute((XName)"HorzAlign", "Right"), new XAttribute((XName)"VertAlign", "Center"));
+                var stat1 = new XElement("TableCell", new XAttribute("Name", "Cell" + (i + 1) + "0"), new XAttribute("Border.Lines", "All"), new XAttribute("Text", stat[1].ToString()), new XAttribute("HorzAlign", "Right"), new XAttribute("VertAlign", "Center"));
                 row1Draw.Add(stat1);
 
             }
