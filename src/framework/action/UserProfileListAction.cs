@@ -2,6 +2,7 @@ namespace JalvaTor.Framework.action
 {
     using JalvaTor.Framework.manager;
     using JalvaTor.Framework.model;
+    using JalvaTor.Framework.util.enumeration;
 
     public class UserProfileListAction : AbstractModelListAction<UserProfile>
     {
@@ -14,7 +15,7 @@ namespace JalvaTor.Framework.action
         {
             UserProfile up = new UserProfile();
             IUserRoleManager userRoleMgr = new UserRoleManager();
-            UserRole userRole = userRoleMgr.findModelById(2);
+            UserRole userRole = userRoleMgr.findModelById((int)UserRoleTitle.User);
             up.Role = userRole;
             return up;
         }

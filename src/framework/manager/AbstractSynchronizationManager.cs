@@ -400,7 +400,6 @@ namespace JalvaTor.Framework.manager
 			if (xsdSchema == null)
 			{
 				var s = new XsdSchema();
-				s.FileContent = new byte[buffer.Length];
 				s.FileContent = buffer;
 				s.FileName = e.FileVersion.name;
 				Int32 version;
@@ -411,7 +410,6 @@ namespace JalvaTor.Framework.manager
 			}
 			else
 			{
-				xsdSchema.FileContent = new byte[buffer.Length];
 				xsdSchema.FileContent = buffer;
 				Int32 version;
 				Int32.TryParse(e.FileVersion.version, out version);
@@ -695,7 +693,7 @@ namespace JalvaTor.Framework.manager
 			}
 
 			armSyncInfo.SyncDate = DateTime.Now;
-			armSyncInfo.SyncType = 0;
+			armSyncInfo.SyncType = (int)SyncType.InternetSync;
 
 			if (_currentArm.ArmSyncInfos == null
 				|| _currentArm.ArmSyncInfos.Count == 0)
@@ -2403,13 +2401,13 @@ namespace JalvaTor.Framework.manager
 			foreach (var referenceVersion in _currentArm.ArmFileVersion)
 			{
 				var refVersionsFilteredByName = fileVersion.Where(version => version.name.Equals(referenceVersion.FileName)).ToList();
-				if (refVersionsFilteredByName.Count() == 0)
+				if (refVersionsFilteredByName.Count == 0)
 				{
 					continue;
 				}
 				
 				// есть info и в базе и на сервере
-				var fileVerResult = refVersionsFilteredByName.ToList()[0];
+				var fileVerResult = refVersionsFilteredByName[0];
 
 				if (fileVerResult == null) {
 					continue;

@@ -5,6 +5,7 @@ using JalvaTor.Framework.model;
 using JalvaTor.Framework.manager;
 using JalvaTor.Framework.exception;
 using JalvaTor.Framework.util;
+using JalvaTor.Framework.util.enumeration;
 
 namespace JalvaTor.Framework.security
 {
@@ -129,7 +130,7 @@ namespace JalvaTor.Framework.security
         public void AssignAdminRole(UserProfile user)
         {
             IUserRoleManager manager = new UserRoleManager();
-            UserRole userRole = manager.findModelById(1);
+            UserRole userRole = manager.findModelById((int)UserRoleTitle.Administrator);
             user.Role = userRole;
         }
 

@@ -107,9 +107,7 @@ namespace JalvaTor.Framework.util
 
         private string GetSourceStringFromDictionary()
         {
-            String[] strArray;
-            strArray = new string[values.Count];
-            strArray = GetValues(this.separator);
+            String[] strArray = GetValues(this.separator);
 
 
             String returnStr = "";
