@@ -99,6 +99,8 @@ namespace JalvaTor.Framework.Tests
             Assert.Equal(SortField.Order.desc, field.reverse());
             Assert.Equal("Login desc", field.HibernateOrder.ToString());
             Assert.True(field.isDesc());
+            new SortField("Title");
+            Assert.Equal("Login", field.Code);
         }
 
         [Fact]
@@ -116,6 +118,10 @@ namespace JalvaTor.Framework.Tests
             Assert.Equal(0, scroller.StartPos);
             scroller.StartPos = -5;
             Assert.Equal(0, scroller.StartPos);
+            scroller.last();
+            Assert.False(scroller.hasNext());
+            scroller.next();
+            Assert.True(scroller.hasPrev());
         }
 
         [Fact]
@@ -170,6 +176,8 @@ namespace JalvaTor.Framework.Tests
             Assert.Equal("a=1; b=; c=3", multi.GetStringValues("; "));
             Assert.Equal("a=1; b=; c=7", multi.SetStringValueByKey("c", "7"));
             Assert.Throws<ArgumentException>(() => multi.SetStringValueByKey(" ", "1"));
+            Assert.Equal("a=1; b=; c=", multi.SetStringValueByKey("c", ""));
+            Assert.Equal("2", new MultiString("a=1; a=2", ";").GetStringValueByKey("a"));
 
             var empty = new MultiString("", null);
             Assert.Equal("", empty.GetStringValues(null));
@@ -187,6 +195,8 @@ namespace JalvaTor.Framework.Tests
             permissions.EraseValue("frm_search");
             Assert.True(permissions.Get("admin_users"));
             Assert.False(permissions.Get("frm_search"));
+            permissions.SetString("fill_goods_list");
+            Assert.False(permissions.Get("goods_list"));
             permissions.SetString(null);
             Assert.Null(permissions.GetString());
         }
@@ -259,12 +269,12 @@ namespace JalvaTor.Framework.Tests
             var stat = new CertificateStat
             {
                 Arm = "7",
-                LstGoods = new List<string> { "tea", "salt" },
+                LstGoods = new List<string> { "tea", "salt", "tea" },
                 LstExporters = new List<string> { "X" },
                 StatList = new List<object[]> { new object[] { 5, "Poland" }, new object[] { 2, "Latvia" } }
             };
             Assert.Equal("АРМ 7", stat.GetArmLabel);
-            Assert.Equal("tea, salt", stat.GetGoodsString);
+            Assert.Equal("tea, salt, tea", stat.GetGoodsString);
             Assert.Equal("X", stat.GetExportersString);
             Assert.Equal(new[] { "Poland", "Latvia" }, stat.GetColumnsLabel);
             Assert.Equal("Latvia", stat.GetCountries[1].Name);

@@ -113,6 +113,7 @@ namespace JalvaTor.Framework.Tests
             Assert.Equal("Номер бланка: A2 - rejected.\n\t поле date bad date;\n\tno goods;\n\n", saved.GetErrorStringByBlankNo("A2"));
             Assert.Equal(string.Empty, saved.GetErrorStringByBlankNo("A9"));
             Assert.StartsWith("Partly saved. Номер бланка: A1 - saved.", saved.GetErrorString);
+            Assert.Equal("Saved.", new util.xml.PojoClasses.SaveCertificate { statusText = "Saved" }.GetErrorString);
         }
 
         [Fact]

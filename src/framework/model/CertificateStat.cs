@@ -61,7 +61,7 @@ namespace JalvaTor.Framework.model
         {
             get
             {
-                return LstGoods.Aggregate(string.Empty, (current, goods) => current + (LstGoods.IndexOf(goods) == 0 ? "" : ", ") + goods);
+                return string.Join(", ", LstGoods);
             }
         }
 
@@ -75,9 +75,7 @@ namespace JalvaTor.Framework.model
         {
             get
             {
-                return LstExporters.Aggregate(string.Empty,
-                    (current, exporter) =>
-                    current + (LstExporters.IndexOf(exporter) == 0 ? "" : ", ") + exporter);
+                return string.Join(", ", LstExporters);
             }
         }
 

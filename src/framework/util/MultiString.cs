@@ -26,11 +26,11 @@ namespace JalvaTor.Framework.util
                 {
                     try
                     {
-                        values.Add(keyValuePairSplit[0].Trim(), int.Parse(keyValuePairSplit[1].Trim()));
+                        values[keyValuePairSplit[0].Trim()] = int.Parse(keyValuePairSplit[1].Trim());
                     }
                     catch
                     {
-                        values.Add(keyValuePairSplit[0].Trim(), null);
+                        values[keyValuePairSplit[0].Trim()] = null;
                     }
                 }
             }
@@ -98,7 +98,8 @@ namespace JalvaTor.Framework.util
                 throw new System.ArgumentException();
             if (values.ContainsKey(key.Trim()))
             {
-                values[key.Trim()] = int.Parse(value);
+                int parsed;
+                values[key.Trim()] = int.TryParse(value, out parsed) ? parsed : (int?)null;
             }
             return GetSourceStringFromDictionary();
         }

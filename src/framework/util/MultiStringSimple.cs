@@ -52,7 +52,7 @@ namespace JalvaTor.Framework.util
             List<String> keyList = new List<string>(values.Keys);
             foreach (String key in keyList)
             {
-                if (!String.IsNullOrEmpty(str) && str.IndexOf(key) >= 0) values[key] = true; else values[key] = false;
+                if (!String.IsNullOrEmpty(str) && Array.IndexOf(str.Split(new[] { separator }, StringSplitOptions.None), key) >= 0) values[key] = true; else values[key] = false;
             }
         }
         public String GetString()

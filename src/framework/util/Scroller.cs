@@ -110,7 +110,7 @@ namespace JalvaTor.Framework.util
 
         public void next()
         {
-            startPos += rowCount;
+            startPos = (int)System.Math.Min((long)startPos + rowCount, int.MaxValue);
         }
 
         public void prev()
@@ -120,7 +120,7 @@ namespace JalvaTor.Framework.util
 
         public bool hasNext()
         {
-            return startPos + rowCount < allRowCount;
+            return startPos < allRowCount - rowCount;
         }
 
         public bool hasPrev()

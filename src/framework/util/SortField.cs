@@ -14,7 +14,7 @@ namespace JalvaTor.Framework.util
 
         protected List<string> joinModels;
         protected string fieldName;
-        protected static string code;
+        protected string code;
         protected bool ignoreCase;
         protected NHibernate.Criterion.Order hibernateOrder;
         protected Order orders = Order.asc;
@@ -51,7 +51,7 @@ namespace JalvaTor.Framework.util
             }
         }
 
-        public static string Code
+        public string Code
         {
             get
             {

@@ -115,7 +115,7 @@ namespace JalvaTor.Framework.util.xml
 
             
             [XmlIgnore]
-            public IList<CertificateError> errorList;
+            public IList<CertificateError> errorList = new List<CertificateError>();
 
             [XmlIgnore]
             public string xmlContent;
