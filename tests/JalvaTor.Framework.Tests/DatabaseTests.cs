@@ -132,6 +132,9 @@ namespace JalvaTor.Framework.Tests
             found.Version = "2.1";
             ArmManager.Instance.SaveArmSettings(found);
             Assert.Equal("2.1", ArmManager.Instance.findModelById(arm.Id).Version);
+            var session = NHibernateSessionManager.Instance.GetSession();
+            Assert.Throws<FormatException>(() => ArmManager.Instance.findModelById("x"));
+            Assert.False(session.IsOpen);
 
             ArmFileVersionManager.Instance.createModel(new ArmFileVersion { Arm = found, FileName = "goods.cod", Clazz = "Goodscod", Version = 4 });
             Assert.Equal(4, ArmManager.Instance.GetArmFileVersion(found, "goods.cod").Version);
@@ -160,6 +163,17 @@ namespace JalvaTor.Framework.Tests
             Assert.Null(XsdSchemaManager.Instance.GetXsdSchemaByFileName("b.xsd"));
         }
 
+        /// <summary>
+        /// Sorts by the number of the workstation that the workstation's icod belongs to, descending.
+        /// </summary>
+        private class IcodArmSortField : SortField
+        {
+            public IcodArmSortField() : base("Idx", Order.desc)
+            {
+                joinModels = new List<string> { "Arm", "ArmIcod", "Arm" };
+            }
+        }
+
         [Fact]
         public void ArmSyncInfoLastAndNew()
         {
@@ -176,6 +190,8 @@ namespace JalvaTor.Framework.Tests
             Assert.Equal(9, created.LastChangeId);
             Assert.Equal(created.Id, ArmSyncInfoManager.Instance.GetLastArmSyncInfo(arm).Id);
             Assert.Equal(new[] { 9, 9, 5 }, ArmManager.Instance.findModelById(arm.Id).ArmSyncInfos.Select(i => i.LastChangeId));
+            var byIcodArm = ArmSyncInfoManager.Instance.getList(null, null, new List<SortField> { new IcodArmSortField() });
+            Assert.Equal(77, byIcodArm.RetList.First().LastChangeId);
         }
 
         [Fact]

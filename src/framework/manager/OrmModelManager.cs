@@ -218,10 +218,16 @@ namespace JalvaTor.Framework.manager
 
         public virtual MODEL findModelById(Object id)
         {
-            Object obj = Convert.ChangeType(id, typeof(MODEL).GetProperty("Id").PropertyType);
-            MODEL model = SessionManager.GetSession().Get<MODEL>(obj);
-            SessionManager.CloseSession();
-            return model;
+            try
+            {
+                Object obj = Convert.ChangeType(id, typeof(MODEL).GetProperty("Id").PropertyType);
+                MODEL model = SessionManager.GetSession().Get<MODEL>(obj);
+                return model;
+            }
+            finally
+            {
+                SessionManager.CloseSession();
+            }
         }
 
         protected ICriteria createCriteria()
@@ -411,7 +417,7 @@ namespace JalvaTor.Framework.manager
                                 joinCr.Add(pathKey, criteria2);
                             }
                             cr = criteria2;
-                            joinPath = model;
+                            joinPath = pathKey;
                         }
                     }
                     cr.AddOrder(sortField.HibernateOrder);

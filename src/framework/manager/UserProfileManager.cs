@@ -115,6 +115,7 @@ namespace JalvaTor.Framework.manager
             }
             catch (System.Exception e)
             {
+                SessionManager.RollbackTransaction();
                 throw new AppException(AppExceptionConstants.ERR_USERPROFILE_CLEAR, e);
             }
         }
