@@ -584,6 +584,7 @@ namespace JalvaTor.Framework.manager
 
 			X509Certificate2Collection certificates = store.Certificates;
 			X509Certificate2Collection certsByValidDate = certificates.Find(X509FindType.FindByTimeValid, DateTime.Now, false);
+			store.Close();
 
 			if (certsByValidDate.Count == 0)
 				// сертификат не найден ни одного сертификата
@@ -720,13 +721,13 @@ namespace JalvaTor.Framework.manager
 			var encryptedFile = new byte[inputStream.Length];
 			inputStream.Read(encryptedFile, 0, encryptedFile.Length);
 			
+			// закрываем потом входного файла
+			inputStream.Close();
+			
 			// расшифровываем файл
 			var unzippedByte = AESDecryptor.DecryptToBytes(encryptedFile, _currentArm.ArmIcod.IcodInfo.armKey);
 			if(unzippedByte == null || unzippedByte.Length == 0)
 				throw new AppSyncException("error_sync_##_wrongupdatefile");
-			
-			// закрываем потом входного файла
-			inputStream.Close();
 
 			// генерируем имя выхлопного файла
 			var outFilePath = Path.GetTempPath() + inputEncryptedFilePath.Name;
@@ -784,6 +785,7 @@ namespace JalvaTor.Framework.manager
 			// читаем версию из файла
 			var streamReader = new StreamReader(Path.Combine(versionDirPath, "version.xml"), Encoding.UTF8);
 			string content = streamReader.ReadToEnd();
+			streamReader.Close();
 			
 			//проверяем не пустая ли строка
 			if(String.IsNullOrEmpty(content))
@@ -817,6 +819,7 @@ namespace JalvaTor.Framework.manager
 			// читаем изменения из файла
 			var streamReader = new StreamReader(Path.Combine(changesDirPath, "changes.xml"), Encoding.UTF8);
 			string content = streamReader.ReadToEnd();
+			streamReader.Close();
 			
 			//проверяем не пустая ли строка
 			if(String.IsNullOrEmpty(content))
@@ -1287,6 +1290,8 @@ namespace JalvaTor.Framework.manager
 					throw new AppSyncException("error_sync_##_versionbadresponse");
 
 				OnAfterVersionRequest(versionResponse.GetResponseStream());
+
+				versionResponse.Close();
 			}
 
 			#region events
@@ -1393,6 +1398,8 @@ namespace JalvaTor.Framework.manager
 					throw new AppSyncException("error_sync_##_changesbadresponse");
 
 				OnAfterChangesStepRequest(changesResponse.GetResponseStream());
+
+				changesResponse.Close();
 			}
 
 			#region events
@@ -1607,6 +1614,8 @@ namespace JalvaTor.Framework.manager
 
 				// обрабатывается ответ сервера
 				OnAfterRestoreStepRequest(restoreResponse.GetResponseStream());
+
+				restoreResponse.Close();
 			}
 
 			#region events
@@ -1699,6 +1708,8 @@ namespace JalvaTor.Framework.manager
 					throw new AppSyncException("error_sync_##_" + fileVersion.name + "badresponse");
 
 				OnAfterReferenceFileRequest(response.GetResponseStream(), fileVersion);
+
+				response.Close();
 			}
 
 			#region events
@@ -1801,6 +1812,8 @@ namespace JalvaTor.Framework.manager
 					throw new AppSyncException("error_sync_##_" + fileVersion.name + "badresponse");
 
 				OnAfterProgramFileRequest(response.GetResponseStream(), fileVersion, this.GetFileNameFromUrl(url));
+
+				response.Close();
 			}
 
 			private string GetFileNameFromUrl(string url)
@@ -1901,6 +1914,8 @@ namespace JalvaTor.Framework.manager
 					throw new AppSyncException("error_sync_##_" + fileVersion.name + "badresponse");
 
 				OnAfterXsdFileRequest(response.GetResponseStream(), fileVersion);
+
+				response.Close();
 			}
 
 			#region events
@@ -2331,9 +2346,9 @@ namespace JalvaTor.Framework.manager
 					var referenceFileStream = this.GetReferenceFile(referenceFileVersion, unzippedDir);
 					this.OnAfterReferenceFileStepExecute(this, new ReferenceFileRecieveEventArgs(referenceFileStream, referenceFileVersion));
 				}
-				catch (Exception)
+				catch (Exception ex)
 				{
-					
+					log.Error("Справочник " + referenceFileVersion.name + " не обновлён", ex);
 				}
 			}
 		}

@@ -86,7 +86,7 @@ namespace JalvaTor.Framework.util.xml
         public XmlDocument LoadXmlFromDecrypteZipFile(string filePath,string armKey)
         {
             byte[] fileContent;
-            FileStream fileStream;
+            FileStream fileStream = null;
             try
             {
                 fileStream =new FileStream(filePath,FileMode.Open,FileAccess.Read);
@@ -95,6 +95,7 @@ namespace JalvaTor.Framework.util.xml
             }
             catch (Exception ex)
             {
+                if (fileStream != null) fileStream.Close();
                 throw new AppParseException("error_reading_decryptedFile", ex);
             }
             byte[] decryptedContent;
