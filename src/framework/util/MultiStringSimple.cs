@@ -50,9 +50,10 @@ namespace JalvaTor.Framework.util
         public void SetString(String str)
         {
             List<String> keyList = new List<string>(values.Keys);
+            String[] names = String.IsNullOrEmpty(str) ? new String[0] : str.Split(new[] { separator }, StringSplitOptions.None);
             foreach (String key in keyList)
             {
-                if (!String.IsNullOrEmpty(str) && Array.IndexOf(str.Split(new[] { separator }, StringSplitOptions.None), key) >= 0) values[key] = true; else values[key] = false;
+                if (Array.IndexOf(names, key) >= 0) values[key] = true; else values[key] = false;
             }
         }
         public String GetString()
